@@ -15,7 +15,7 @@ namespace AZipWrapper
   {
     private static ZipFile createZipFileForRead(string filename)
     {
-      ZipFile zf = ZipFile.Read(filename, System.Text.Encoding.Default);
+      ZipFile zf = ZipFile.Read(filename, new ReadOptions { Encoding = System.Text.Encoding.Default });
       zf.ProvisionalAlternateEncoding = Encoding.Default;
       return zf;
     }
@@ -23,7 +23,8 @@ namespace AZipWrapper
     private static ZipFile createZipFileForWrite(string filename)
     {
       ZipFile zf = new ZipFile(filename);
-      zf.ProvisionalAlternateEncoding = Encoding.Default;
+      zf.AlternateEncoding = Encoding.Default;
+      zf.AlternateEncodingUsage = ZipOption.Always;
       return zf;
     }
     
@@ -127,7 +128,7 @@ namespace AZipWrapper
           targetFileNameInFileSystem,
           FileMode.CreateNew, FileAccess.Write))
         {
-          zip.Extract(targetFileNameInArchive, output);
+          zip[targetFileNameInArchive].Extract(output);
         }
       }
     }
