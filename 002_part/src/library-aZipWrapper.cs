@@ -43,7 +43,8 @@ namespace AZipWrapper
     public static void ZipDirectory(
       string zipFileName, string srcDirectory0)
     {
-      string srcDirectory = Path.GetFullPath(srcDirectory0);
+      string srcDirectory = Path.TrimEndingDirectorySeparator(
+        Path.GetFullPath(srcDirectory0));
       string currentDir = Directory.GetCurrentDirectory();
       try
       {
@@ -52,7 +53,7 @@ namespace AZipWrapper
         {
           Directory.SetCurrentDirectory(
             Path.GetDirectoryName(srcDirectory));
-          zip.AddDirectory(Path.GetFileName(srcDirectory));
+          zip.UpdateDirectory(Path.GetFileName(srcDirectory));
           zip.Save();
         }
       }
@@ -124,11 +125,17 @@ namespace AZipWrapper
     {
       using (ZipFile zip = createZipFileForRead(zipFileName))
       {
+        ZipEntry entry = zip[targetFileNameInArchive];
+        if (entry == null)
+        {
+          throw new FileNotFoundException(
+            "Entry '" + targetFileNameInArchive + "' is not in the archive.");
+        }
         using (Stream output = new FileStream(
           targetFileNameInFileSystem,
           FileMode.CreateNew, FileAccess.Write))
         {
-          zip[targetFileNameInArchive].Extract(output);
+          entry.Extract(output);
         }
       }
     }

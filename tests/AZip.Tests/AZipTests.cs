@@ -50,14 +50,18 @@ public class AZipTests : IDisposable
     Azip(P("out.zip"), P("src"));
     string nl = Environment.NewLine;
     Assert.Equal(("a.txt" + nl + "sub\\ü x.txt" + nl + "contains 2 files" + nl, ""), Azip("-l", P("out.zip")));
+    Azip(P("slash.zip"), P("src") + Path.DirectorySeparatorChar);
+    Assert.Equal(Azip("-l", P("out.zip")), Azip("-l", P("slash.zip")));
   }
 
   [Fact]
   public void CompressThenDecompressGivesTreeBack()
   {
     Azip(P("out.zip"), P("src"));
+    File.WriteAllText(P("src/a.txt"), "new");
+    Azip(P("out.zip"), P("src"));
     Azip("-d", P("out.zip"), P("dst"));
-    Assert.Equal("top", File.ReadAllText(P("dst/a.txt")));
+    Assert.Equal("new", File.ReadAllText(P("dst/a.txt")));
     Assert.Equal("deep", File.ReadAllText(P("dst/sub/ü x.txt")));
   }
 
@@ -90,5 +94,7 @@ public class AZipTests : IDisposable
     Assert.Equal("deep", File.ReadAllText(P("one.txt")));
     Assert.Throws<IOException>(() => ZipWrapper.UnzipSingleFile("a.txt", P("one.txt"), P("out.zip")));
     Assert.Equal("deep", File.ReadAllText(P("one.txt")));
+    Assert.Throws<FileNotFoundException>(() => ZipWrapper.UnzipSingleFile("none.txt", P("none.txt"), P("out.zip")));
+    Assert.False(File.Exists(P("none.txt")));
   }
 }
