@@ -15,7 +15,7 @@ namespace AZipWrapper
   {
     private static ZipFile createZipFileForRead(string filename)
     {
-      ZipFile zf = ZipFile.Read(filename, new ReadOptions { Encoding = System.Text.Encoding.Default });
+      ZipFile zf = ZipFile.Read(filename, new ReadOptions { Encoding = Encoding.Default });
       zf.ProvisionalAlternateEncoding = Encoding.Default;
       return zf;
     }
